@@ -222,17 +222,16 @@ namespace PrinterManager.IHM
             System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(System.IntPtr.Zero);
             if (mobjAppli.IsLanguageRightToLeft)
             {
-                // Vertical placement uses DpiX and horizontal uses DpiY; this only matters when
-                // the two differ, which is rare.
-                Top = (int)(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Bottom * 96d / g.DpiX) - Height;
+                // Vertical placement uses DpiY and horizontal uses DpiX.
+                Top = (int)(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Bottom * 96d / g.DpiY) - Height;
                 // In right-to-left layout the pop-up sits 10 px in from the left edge of the
                 // working area instead of in the right corner.
-                this.Left = (int)((System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Left + 10) * 96d / g.DpiY);
+                this.Left = (int)((System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Left + 10) * 96d / g.DpiX);
             }
             else
             {
-                Top = (int)(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Bottom * 96d / g.DpiX) - Height;
-                this.Left = (int)(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Right * 96d / g.DpiY) - Width;
+                Top = (int)(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Bottom * 96d / g.DpiY) - Height;
+                this.Left = (int)(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Right * 96d / g.DpiX) - Width;
             }
 
             //Positionne l'image de fond.

@@ -195,13 +195,13 @@ namespace PrinterManager.Service
                     string[,] strImages = new string[((PopupInfo)popupInfo).buttonsList.Count(), Enum.GetNames(typeof(UBTN_BtnImage.EtatBtn)).Count()];
                     foreach (int nButton in ((PopupInfo)popupInfo).buttonsList)
                     {
-                        strImages[nIdx, (int)UBTN_BtnImage.EtatBtn.DefaultState] = C_RessourceGest.DonneImagePrId(cstAVA_DRV_TYPE_ID, nButton.ToString(), mnIdImgBtnDef.ToString());
+                        strImages[nIdx, (int)UBTN_BtnImage.EtatBtn.Normal] = C_RessourceGest.DonneImagePrId(cstAVA_DRV_TYPE_ID, nButton.ToString(), mnIdImgBtnDef.ToString());
                         // A negative button ID gives -1 for the derived images instead of
                         // base+1/+2. Example: button 13 uses 14 pressed and 15 hovered.
                         nNumSuivant = (nButton >= 0) ? (nButton + cstINCR_BTN_ENFONCE) : -1;
-                        strImages[nIdx, (int)UBTN_BtnImage.EtatBtn.PressedState] = C_RessourceGest.DonneImagePrId(cstAVA_DRV_TYPE_ID, nNumSuivant.ToString(), (mnIdImgBtnDef + cstINCR_BTN_ENFONCE).ToString());
+                        strImages[nIdx, (int)UBTN_BtnImage.EtatBtn.Enfonce] = C_RessourceGest.DonneImagePrId(cstAVA_DRV_TYPE_ID, nNumSuivant.ToString(), (mnIdImgBtnDef + cstINCR_BTN_ENFONCE).ToString());
                         nNumSuivant = (nButton >= 0) ? (nButton + cstINCR_BTN_DESSUS) : -1;
-                        strImages[nIdx, (int)UBTN_BtnImage.EtatBtn.MoutsoverState] = C_RessourceGest.DonneImagePrId(cstAVA_DRV_TYPE_ID, nNumSuivant.ToString(), (mnIdImgBtnDef + cstINCR_BTN_DESSUS).ToString());
+                        strImages[nIdx, (int)UBTN_BtnImage.EtatBtn.Dessus] = C_RessourceGest.DonneImagePrId(cstAVA_DRV_TYPE_ID, nNumSuivant.ToString(), (mnIdImgBtnDef + cstINCR_BTN_DESSUS).ToString());
                         nIdx = nIdx + 1;
                     }
 

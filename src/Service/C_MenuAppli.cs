@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Collections.Specialized;
 using System.Linq;
 using PrinterManager.Metier;
-using PrinterManager.Metier.Listes;
 using PrinterManager.IHM;
 
 namespace PrinterManager.Service
