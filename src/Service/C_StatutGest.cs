@@ -133,8 +133,16 @@ namespace PrinterManager.Service
                                                         .OrderByDescending(impr => impr.Niveau).FirstOrDefault();
             if (objImpr != null)
             {
-                C_MenuAppli.MajIcone(DonneIdIcone(objImpr.Niveau), objImpr.IdMessChgmt, objImpr.Nom);
+                AfficheImpr(objImpr);
             }
+        }
+
+        /// <summary>
+        /// The only member that reaches the tray icon.
+        /// </summary>
+        private static void AfficheImpr(C_Imprimante objImpr)
+        {
+            C_MenuAppli.MajIcone(DonneIdIcone(objImpr.Niveau), objImpr.IdMessChgmt, objImpr.Nom);
         }
     }
 }
