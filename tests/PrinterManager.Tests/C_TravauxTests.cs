@@ -146,7 +146,7 @@ namespace PrinterManager.Tests
 
             // Bouton d'aide : application 5 avec l'id d'aide de l'événement ; une application absente cache son bouton.
             Dictionary<string, int> lstParam = C_RessourceGest.mlstUnexEvNotifParams["LAMINATOR_ERR_LAMINATE"];
-            Assert.Equal("\"rundll32.exe\" url.dll,FileProtocolHandler file:///" + RepAppli + "/Resources/Aide/Aide_en.html#296",
+            Assert.Equal("\"cmd.exe\" /c start \"\" \"file:///" + RepAppli + "/Resources/Aide/Aide_en.html#296\"",
                 C_RessourceGest.DonneAppliPrId(lstParam["ApplicationID1"], "", "P2", 1000, Settings.Default.IdDrvTypeDefaut,
                     lstParam["EventHelpID"].ToString(), new List<int> { 22, 19, 16 }));
             Assert.True(File.Exists(Path.Combine(RepAppli, "Resources/Aide/Aide_en.html")));
