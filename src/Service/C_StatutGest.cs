@@ -76,30 +76,35 @@ namespace PrinterManager.Service
         }
 
         /// <summary>
-        /// Ends the printer's polling threads, forgets it, and shows the most critical printer left.
+        /// Forgets the printer, shows the most critical printer left, and ends the printer's polling
+        /// threads once the lock is released, since a thread being aborted may be waiting for it.
         /// </summary>
         public static void RemovePrinter(string printerName)
         {
+            C_Imprimante objImpr;
             lock (mobjVerrou)
             {
-                if (mlstImprimante.TryGetValue(printerName, out C_Imprimante objImpr))
+                if (!mlstImprimante.TryGetValue(printerName, out objImpr))
                 {
-                    objImpr.TerminateThreads();
-                    mlstImprimante.Remove(printerName);
-                    AfficheImprPlusCritique();
+                    return;
                 }
+                mlstImprimante.Remove(printerName);
+                AfficheImprPlusCritique();
             }
+            objImpr.TerminateThreads();
         }
 
         public static void ClearPrintersList()
         {
+            List<C_Imprimante> lstImpr;
             lock (mobjVerrou)
             {
-                foreach (C_Imprimante objImpr in mlstImprimante.Values)
-                {
-                    objImpr.TerminateThreads();
-                }
+                lstImpr = mlstImprimante.Values.ToList();
                 mlstImprimante.Clear();
+            }
+            foreach (C_Imprimante objImpr in lstImpr)
+            {
+                objImpr.TerminateThreads();
             }
         }
 
