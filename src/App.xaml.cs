@@ -260,8 +260,8 @@ namespace PrinterManager
             catch (Exception objExcept)
             {
                 // Reached only if an exception escapes Run or construction; objApp is null if the
-                // failure happened before or inside new App().
-                objApp.DeclencheFermeture(objExcept);
+                // failure happened before or inside new App(), and there is nothing to close.
+                if (objApp != null) objApp.DeclencheFermeture(objExcept);
             }
             finally
             {

@@ -233,6 +233,7 @@ namespace PrinterManager.IHM
                 Top = (int)(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Bottom * 96d / g.DpiY) - Height;
                 this.Left = (int)(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Right * 96d / g.DpiX) - Width;
             }
+            g.Dispose();
 
             //Positionne l'image de fond.
             if (sFicImageBG != "")
@@ -343,8 +344,8 @@ namespace PrinterManager.IHM
             // index 3.
             int numApp = nNumBtn - 1;
             // Set once an action has closed the window, so no further action runs while the fade
-            // plays.
-            if (!mbActionExecute)
+            // plays. A null entry, whose button stays visible, does nothing.
+            if (!mbActionExecute && mtabAppli[numApp] != null)
             {
                 // Format "JSON:printerName,eventId,button". Everything after the first colon is
                 // split on commas and needs at least three fields. A printer name that contains a

@@ -84,19 +84,22 @@ namespace PrinterManager.Metier
                 string sFichier;
                 string sParam;
 
-                // The search starts at index 1, so only a closing quote counts. For "\"C:\\a
-                // b.exe\" -x", the file is C:\a b.exe and the arguments are "-x".
-                if (msLigneCde.IndexOf("\"", 1) == -1)
+                // Only a line that starts with a quote has a quoted file name, and the search starts
+                // at index 1, so only a closing quote counts. For "\"C:\\a b.exe\" -x", the file is
+                // C:\a b.exe and the arguments are "-x".
+                if (!msLigneCde.StartsWith("\"") || msLigneCde.IndexOf("\"", 1) == -1)
                     sFichier = "";
                 else
                     sFichier = msLigneCde.Substring(1, msLigneCde.IndexOf("\"", 1) - 1);
 
-                // No closing quote: the whole line is used as the file name with no arguments, so
-                // an unquoted line with arguments will not start.
+                // No quoted file name: a line holding a quoted argument ends its file name at the
+                // first space; otherwise the whole line is used as the file name with no
+                // arguments, so an unquoted line with unquoted arguments will not start.
                 if (sFichier == "")
                 {
-                    sFichier = msLigneCde;
-                    sParam = "";
+                    int nEspace = msLigneCde.Contains("\"") ? msLigneCde.IndexOf(' ') : -1;
+                    sFichier = (nEspace > 0) ? msLigneCde.Substring(0, nEspace) : msLigneCde;
+                    sParam = (nEspace > 0) ? msLigneCde.Substring(nEspace + 1) : "";
                 }
                 else
                 {

@@ -271,6 +271,7 @@ namespace PrinterManager.Metier
         {
             mnNivCritic = stInfoNotif.criticityLevel;
             mnIdMessNotif = stInfoNotif.messageID;
+            msIdImpr = stInfoNotif.printerID;
             msNomImpr = stInfoNotif.printerName;
         }
 

@@ -46,11 +46,10 @@ namespace PrinterManager.Service
                     // Vérification si changement de langue
                     RegistryKey objRegKeyCLTLng = Registry.CurrentUser.CreateSubKey(msNomClefRegLng);
                     // CreateSubKey creates the key if it is missing. With no "LanguageID" value,
-                    // GetValue returns null and ToString throws, ending the loop through the
-                    // catch.
+                    // GetValue returns null and the language is left as it is.
                     object objCodeLngCLT = objRegKeyCLTLng.GetValue("LanguageID");
                     objRegKeyCLTLng.Close();
-                    if (objCodeLngCLT.ToString() != mMyApp.Langue)
+                    if (objCodeLngCLT != null && objCodeLngCLT.ToString() != mMyApp.Langue)
                     {
                         // Modification de la langue du header PrinterManager
                         mMyApp.Dispatcher.BeginInvoke(new MethodeAvecParam(C_MenuAppli.MajMenuLangue), objCodeLngCLT.ToString());

@@ -253,11 +253,13 @@ namespace PrinterManager.Service
         /// </summary>
         public static void DenotifieEvmt()
         {
-            if (mobjPopupNotif != null)
+            // Read once, since the popup thread's finally block can clear it at any time.
+            Window objPopupNotif = mobjPopupNotif;
+            if (objPopupNotif != null)
             {
                 // Indique dans le dispatcher d'utilisateur permet de lancer un delegate en faisant passer par la pompe,
                 // en utilisant l'Etat.NORMAL on garanti que la fenetre se fermera.
-                mobjPopupNotif.Dispatcher.BeginInvoke(new MethodeSansParam(FermePopup), DispatcherPriority.Normal, null);
+                objPopupNotif.Dispatcher.BeginInvoke(new MethodeSansParam(FermePopup), DispatcherPriority.Normal, null);
                 // Cleared right away even though the close is only queued, so another printer can
                 // be notified next.
                 m_latestUnexEvID = string.Empty;
@@ -278,8 +280,9 @@ namespace PrinterManager.Service
         /// </summary>
         private static void FermePopup()
         {
-            // mobjPopupNotif can be cleared by the popup thread's finally block before this runs.
-            mobjPopupNotif.Close();
+            // mobjPopupNotif can be cleared before this runs, by an earlier close or by the popup
+            // thread's finally block.
+            if (mobjPopupNotif != null) mobjPopupNotif.Close();
             mobjPopupNotif = null;
         }
 

@@ -84,6 +84,11 @@ namespace PrinterManager.Service
         {
             string output = string.Empty;
             int indexOfWhat = input.IndexOf(what);
+            // A reply without the searched key gives an empty value.
+            if (indexOfWhat == -1)
+            {
+                return (output);
+            }
             string strRemoved = input.Remove(0, indexOfWhat + what.Length);
             int indexOfTwoPoints = strRemoved.IndexOf(what.Contains("{\"code\"") ? ':' : '"');
             int indexOfNextSeparator = indexOfTwoPoints;
@@ -133,10 +138,10 @@ namespace PrinterManager.Service
                 }
                 else if (reply.Contains("error"))
                 {
-                    // error is added to without being cleared first, so a dictionary reused after
-                    // an error reply throws on the duplicate "code" key.
-                    error.Add("code", ExtractInfo(reply, "{\"code\""));
-                    error.Add("message", ExtractInfo(reply, "\"message\":"));
+                    // Set rather than added, so a dictionary reused after an error reply takes the
+                    // new code and message.
+                    error["code"] = ExtractInfo(reply, "{\"code\"");
+                    error["message"] = ExtractInfo(reply, "\"message\":");
                 }
             }
             return (isOK);
@@ -156,16 +161,16 @@ namespace PrinterManager.Service
                 // On a bien une réponse.
                 if (reply.Contains("result"))
                 {
-                    states.Add("MajorState", ExtractInfo(reply, "{\"MajorState\":"));
-                    states.Add("MinorState", ExtractInfo(reply, "{\"MinorState\":"));
+                    states["MajorState"] = ExtractInfo(reply, "{\"MajorState\":");
+                    states["MinorState"] = ExtractInfo(reply, "{\"MinorState\":");
 
                     isOK = true;
                     error.Clear();
                 }
                 else if (reply.Contains("error"))
                 {
-                    error.Add("code", ExtractInfo(reply, "{\"code\""));
-                    error.Add("message", ExtractInfo(reply, "\"message\":"));
+                    error["code"] = ExtractInfo(reply, "{\"code\"");
+                    error["message"] = ExtractInfo(reply, "\"message\":");
 
                     states.Clear();
                 }
@@ -190,20 +195,20 @@ namespace PrinterManager.Service
                     // On a la liste d'imprimantes sous forme de résultat.
                     int indexOfNextName = 0;
                     // Each printer entry is found by its "{\"DriverName\":" marker, and its Name
-                    // is read from the text that follows. A Name that appears twice throws on
-                    // list.Add.
+                    // is read from the text that follows. A Name that appears again keeps its
+                    // last driver name.
                     while (-1 != (indexOfNextName = reply.IndexOf("{\"DriverName\":", indexOfNextName + 1)))
                     {
                         string strRemoved = reply.Substring(indexOfNextName);
-                        list.Add(ExtractInfo(strRemoved, "{\"Name\":"), ExtractInfo(strRemoved, "{\"DriverName\":"));
+                        list[ExtractInfo(strRemoved, "{\"Name\":")] = ExtractInfo(strRemoved, "{\"DriverName\":");
                     }
                     isOK = true;
                     error.Clear();
                 }
                 else if (reply.Contains("error"))
                 {
-                    error.Add("code", ExtractInfo(reply, "{\"code\""));
-                    error.Add("message", ExtractInfo(reply, "\"message\":"));
+                    error["code"] = ExtractInfo(reply, "{\"code\"");
+                    error["message"] = ExtractInfo(reply, "\"message\":");
 
                     list.Clear();
                 }
@@ -228,7 +233,7 @@ namespace PrinterManager.Service
                     string evt = ExtractInfo(reply, "{\"content\":");
                     if (evt.Contains("NONE"))
                     {
-                        unexEvt.Add("EventID", "NONE");
+                        unexEvt["EventID"] = "NONE";
                     }
                     else
                     {
@@ -238,16 +243,16 @@ namespace PrinterManager.Service
                         string id = evt.Substring(0, indexOfTwoPoints);
                         string buttons = evt.Substring(indexOfTwoPoints + 1, evt.Length - indexOfTwoPoints - 1);
 
-                        unexEvt.Add("EventID", id);
-                        unexEvt.Add("Buttons", buttons);
+                        unexEvt["EventID"] = id;
+                        unexEvt["Buttons"] = buttons;
                     }
                     isOK = true;
                     error.Clear();
                 }
                 else if (reply.Contains("error"))
                 {
-                    error.Add("code", ExtractInfo(reply, "{\"code\""));
-                    error.Add("message", ExtractInfo(reply, "\"message\":"));
+                    error["code"] = ExtractInfo(reply, "{\"code\"");
+                    error["message"] = ExtractInfo(reply, "\"message\":");
 
                     unexEvt.Clear();
                 }
@@ -273,8 +278,8 @@ namespace PrinterManager.Service
                 }
                 else if (reply.Contains("error"))
                 {
-                    error.Add("code", ExtractInfo(reply, "{\"code\""));
-                    error.Add("message", ExtractInfo(reply, "\"message\":"));
+                    error["code"] = ExtractInfo(reply, "{\"code\"");
+                    error["message"] = ExtractInfo(reply, "\"message\":");
                 }
             }
 
@@ -302,7 +307,8 @@ namespace PrinterManager.Service
                 // On essaye de se connecter au tube partagé.
                 for (int tries = 0; !pipeClient.IsConnected && tries < cstVAL_PIPECONNECTION_MAXTRIES; ++tries)
                 {
-                    pipeClient.Connect(1000);
+                    // A try that times out is followed by the next one.
+                    try { pipeClient.Connect(1000); } catch (TimeoutException) { }
                 }
                 // Si la connexion est établie,
                 if (pipeClient.IsConnected)

@@ -207,9 +207,8 @@ namespace PrinterManager.Service
                 mlstIcone.TryGetValue(nIdIconeDef.ToString(), out sFichierIcone);
             }
 
-            // If neither id is found, sFichierIcone is null here. The shown code does not guard
-            // this case before Path.Combine.
-            sFichierIcone = Path.Combine( msRepAppli, sFichierIcone );
+            // If neither id is found, sFichierIcone is null here and the folder alone is checked.
+            sFichierIcone = Path.Combine( msRepAppli, sFichierIcone ?? "" );
 
             // A path that does not point to an existing file is returned as "", so callers test
             // for an empty string rather than for null.
@@ -252,7 +251,7 @@ namespace PrinterManager.Service
 
             // A missing image gives the same "" result as a missing icon, through the File.Exists
             // check below.
-            sImage = Path.Combine( msRepAppli, sImage );
+            sImage = Path.Combine( msRepAppli, sImage ?? "" );
 
             if ( !File.Exists(sImage) )
             {

@@ -66,10 +66,16 @@ namespace PrinterManager.Utilitaire
         {
             XmlSerializer objSerialiseur = new XmlSerializer(typeof(List<C_Donnee>));
             TextReader objTextReader = new StreamReader(sChemFic);
-            List<C_Donnee> lstDonneeXML = (List<C_Donnee>)objSerialiseur.Deserialize(objTextReader);
-
-            objTextReader.Close();
-            objTextReader.Dispose();
+            List<C_Donnee> lstDonneeXML;
+            try
+            {
+                lstDonneeXML = (List<C_Donnee>)objSerialiseur.Deserialize(objTextReader);
+            }
+            finally
+            {
+                objTextReader.Close();
+                objTextReader.Dispose();
+            }
 
             lstDonnee = new Dictionary<string, string>();
 

@@ -7,10 +7,10 @@ namespace PrinterManager.Utilitaire
     public class C_FichierIni
     {
         /// <summary>
-        /// Takes the text between the first '[' and the next ']' as the section name; the match is
-        /// not anchored, so a key line containing brackets is read as a section.
+        /// Takes the text between a '[' that starts the line and the next ']' as the section name,
+        /// so a key line whose value holds brackets stays a key line.
         /// </summary>
-        private const string cstEXPR_REG_SECTION = @"\[([^]]+)]";
+        private const string cstEXPR_REG_SECTION = @"^\s*\[([^]]+)]";
         /// <summary>
         /// Splits at the first '=': "Language=fr=x" gives key "Language" and value "fr=x". Neither
         /// side is trimmed, so "Language = fr" stores the key "Language " with a trailing space.
@@ -64,9 +64,8 @@ namespace PrinterManager.Utilitaire
                     string sLigne;
                     Regex objExprReg = new Regex(cstEXPR_REG_SECTION);
                     Regex objExprRegParam = new Regex(cstEXPR_REG_PARAM);
-                    // Keys that come before any section header look up section "", which was never
-                    // added. The resulting exception ends the read, and the empty catch keeps
-                    // whatever was read up to that point.
+                    // Keys that come before any section header belong to section "", which is never
+                    // added, so they are skipped.
                     string sSection = "";
 
                     objFic = new StreamReader(msChemin);
@@ -84,7 +83,7 @@ namespace PrinterManager.Utilitaire
                                     mlstParam.Add(sSection, new Dictionary<string, string>());
                                 }
                             }
-                            else if (objExprRegParam.IsMatch(sLigne))
+                            else if (objExprRegParam.IsMatch(sLigne) && mlstParam.ContainsKey(sSection))
                             {
                                 string sCle = objExprRegParam.Match(sLigne).Groups[1].Value;
                                 string sValeur = objExprRegParam.Match(sLigne).Groups[2].Value;

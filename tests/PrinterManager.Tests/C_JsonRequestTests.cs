@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.IO.Pipes;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using PrinterManager.Service;
 using Xunit;
 
@@ -54,6 +58,70 @@ namespace PrinterManager.Tests
                 Assert.Equal("10002", lstErreur["code"]);
                 Assert.Equal("Unknown printer.", lstErreur["message"]);
             }
+        }
+
+        [Fact]
+        public void Deserialize_DictionnairesReutilisesRemplaces()
+        {
+            C_JsonRequest objRequete = new C_JsonRequest();
+            Dictionary<string, string> lstErreur = new Dictionary<string, string>();
+            Dictionary<string, string> lstValeurs = new Dictionary<string, string>();
+
+            objRequete.IsResultOK(cstERREUR, ref lstErreur);
+            Assert.False(objRequete.DeserializeUnexpectedEventAction(cstERREUR.Replace("10002", "10004"), ref lstErreur));
+            Assert.Equal("10004", lstErreur["code"]);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(objRequete.DeserializeDeviceStates("{\"result\":{\"contentMap\":[{\"MajorState\":\"READY\"},{\"MinorState\":\"DEVICE_READY\"}]}}",
+                    ref lstValeurs, ref lstErreur));
+            }
+            Assert.Equal("DEVICE_READY", lstValeurs["MinorState"]);
+            lstValeurs.Clear();
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(objRequete.DeserializeUnexpectedEvent("{\"result\":{\"content\":\"DEVICE_BUSY:CANCEL\"}}", ref lstValeurs, ref lstErreur));
+            }
+            Assert.Equal("DEVICE_BUSY", lstValeurs["EventID"]);
+        }
+
+        [Fact]
+        public void Deserialize_CleAbsenteDonneVide()
+        {
+            C_JsonRequest objRequete = new C_JsonRequest();
+            Dictionary<string, string> lstErreur = new Dictionary<string, string>();
+            Dictionary<string, string> lstEtat = new Dictionary<string, string>();
+
+            Assert.False(objRequete.IsResultOK("{\"result\":1}", ref lstErreur));
+            Assert.True(objRequete.DeserializeDeviceStates("{\"result\":{\"contentMap\":[{\"MajorState\":\"READY\"}]}}", ref lstEtat, ref lstErreur));
+            Assert.Equal("READY", lstEtat["MajorState"]);
+            Assert.Equal("", lstEtat["MinorState"]);
+        }
+
+        [Fact]
+        public void Send_ReessaieTantQueLeTubeNEstPasPret()
+        {
+            string sTube = "PMT" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            bool bConnecte = false;
+            Thread objServeur = new Thread(() =>
+            {
+                // Le tube n'existe qu'après le premier essai d'une seconde.
+                Thread.Sleep(1500);
+                using (NamedPipeServerStream objTube = new NamedPipeServerStream(sTube, PipeDirection.InOut, 1,
+                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                {
+                    // Le client peut fermer avant la fin de l'acceptation : une attente terminée suffit.
+                    bConnecte = Task.WaitAny(new Task[] { objTube.WaitForConnectionAsync() }, 8000) == 0;
+                }
+            });
+            objServeur.Start();
+            C_JsonRequest objRequete = new C_JsonRequest();
+            string sReponse = "";
+
+            objRequete.Create("DevicesSlice.GetList", "", "$PM_INTID_PRNLST");
+            objRequete.Send(sTube, ref sReponse);
+            objServeur.Join();
+
+            Assert.True(bConnecte);
         }
 
         [Fact]

@@ -33,6 +33,7 @@ namespace PrinterManager.Tests
             Assert.Equal(2, objNotif.Niveau);
             Assert.Equal(42, objNotif.IdMessNotif);
             Assert.Equal("P1", objNotif.NomImpr);
+            Assert.Equal("ID", objNotif.IdImpr);
             Assert.Null(objNotif.ListeBouton);
         }
 

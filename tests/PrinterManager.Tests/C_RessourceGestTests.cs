@@ -78,6 +78,8 @@ namespace PrinterManager.Tests
             Assert.Equal(C_RessourceGest.DonneIconePrId(0, 0), C_RessourceGest.DonneIconePrId(99, Settings.Default.IdIcoStatutDefaut));
             Assert.EndsWith("Evmt.png", C_RessourceGest.DonneImagePrId(7, "99", "1"));
             Assert.Equal("", C_RessourceGest.DonneImagePrId(7, "2", "1"));
+            Assert.Equal("", C_RessourceGest.DonneIconePrId(99, 98));
+            Assert.Equal("", C_RessourceGest.DonneImagePrId(7, "99", "98"));
             Assert.Equal("", C_RessourceGest.DonneImageBG());
         }
     }

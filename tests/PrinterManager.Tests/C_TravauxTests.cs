@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Threading;
 using PrinterManager.Metier;
@@ -68,6 +69,9 @@ namespace PrinterManager.Tests
                 "{\"DriverName\":\"D\"},{\"Name\":\"P2\"}]}"), ref lstImpr, ref lstErreur));
             Assert.Equal(new[] { "P1", "P2" }, lstImpr.Keys);
 
+            // Sous Mono, un thread interrompu pendant la première ouverture d'un tube la fait échouer pour tout le
+            // processus : elle a lieu ici, avant les threads des imprimantes que RemovePrinter interrompt.
+            new NamedPipeServerStream("PMT" + Guid.NewGuid().ToString("N").Substring(0, 8)).Dispose();
             // C_PrinterInstancesThread.UpdatePrintersList : les nouvelles sont ajoutées, les disparues retirées.
             foreach (string sImpr in lstImpr.Keys)
             {
@@ -160,12 +164,16 @@ namespace PrinterManager.Tests
             Assert.Equal("\"control.exe\" printers", C_RessourceGest.DonneAppliPrId(4));
 
             string sFichier = Path.Combine(Path.GetTempPath(), "PrinterManagerTests_" + Guid.NewGuid().ToString("N"));
-            new C_AppliExterne(4, "\"/bin/sh\" -c \"echo lance > " + sFichier + "\"", 110).Lance(true);
+            // Programme entre guillemets, puis programme sans guillemets suivi d'un argument entre guillemets.
+            foreach (string sProgramme in new[] { "\"/bin/sh\"", "/bin/sh" })
+            {
+                new C_AppliExterne(4, sProgramme + " -c \"echo lance > " + sFichier + "\"", 110).Lance(true);
 
-            for (int i = 0; i < 50 && !File.Exists(sFichier); i++) Thread.Sleep(100);
-            Thread.Sleep(100);
-            Assert.Equal("lance", File.ReadAllText(sFichier).Trim());
-            File.Delete(sFichier);
+                for (int i = 0; i < 50 && !File.Exists(sFichier); i++) Thread.Sleep(100);
+                Thread.Sleep(100);
+                Assert.Equal("lance", File.ReadAllText(sFichier).Trim());
+                File.Delete(sFichier);
+            }
         }
 
         [Fact]

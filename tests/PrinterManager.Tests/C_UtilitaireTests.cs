@@ -21,7 +21,8 @@ namespace PrinterManager.Tests
         [Fact]
         public void FichierIni_SectionsCleRepeteeEtAbsences()
         {
-            File.WriteAllLines(msFichier, new[] { "[Configuration]", "Language=fr", "", "Language=ar", "[Autre]", "Language=x=y", "[Configuration]", "Theme=1" });
+            // Une clé avant toute section est ignorée sans arrêter la lecture.
+            File.WriteAllLines(msFichier, new[] { "Orpheline=1", "[Configuration]", "Language=fr", "", "Language=ar", "[Autre]", "Language=x=y", "[Configuration]", "Theme=1" });
 
             C_FichierIni objIni = new C_FichierIni(msFichier);
 
