@@ -67,11 +67,11 @@ namespace PrinterManager.Service
 
                 if (jsonRequest.Send(m_pipeName, ref tmpResponse))
                 {
-                    Dictionary<string, string> formatLst = new Dictionary<string, string>();
+                    Dictionary<string, string> error = new Dictionary<string, string>();
 
                     // Success only means the bridge accepted the refresh; call Get afterwards to
                     // read the states.
-                    bRetVal = jsonRequest.IsResultOK(tmpResponse, ref formatLst);
+                    bRetVal = jsonRequest.IsResultOK(tmpResponse, ref error);
                 }
             }
 
@@ -97,11 +97,11 @@ namespace PrinterManager.Service
 
                 if (jsonRequest.Send(m_pipeName, ref tmpResponse))
                 {
-                    Dictionary<string, string> format   = new Dictionary<string, string>();
+                    Dictionary<string, string> error    = new Dictionary<string, string>();
 
-                    // The states are added to the caller's dictionary; the format map is not
+                    // The states are added to the caller's dictionary; the error map is not
                     // returned.
-                    bRetVal = jsonRequest.DeserializeDeviceStates(tmpResponse, ref states, ref format);
+                    bRetVal = jsonRequest.DeserializeDeviceStates(tmpResponse, ref states, ref error);
                 }
             }
 

@@ -64,11 +64,11 @@ namespace PrinterManager.Service
 
                 if (jsonRequest.Send(m_pipeName, ref tmpResponse))
                 {
-                    Dictionary<string, string> devices  = new Dictionary<string, string>();
+                    Dictionary<string, string> error    = new Dictionary<string, string>();
 
-                    // Only list is handed back to the caller; the devices map is filled and then
+                    // Only list is handed back to the caller; the error map is filled and then
                     // dropped.
-                    bRetVal = jsonRequest.DeserializeDevicesList(tmpResponse, ref list, ref devices);
+                    bRetVal = jsonRequest.DeserializeDevicesList(tmpResponse, ref list, ref error);
                 }
             }
 

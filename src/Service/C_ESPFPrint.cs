@@ -66,9 +66,9 @@ namespace PrinterManager.Service
 
                 if (jsonRequest.Send(m_pipeName, ref tmpResponse))
                 {
-                    Dictionary<string, string> format = new Dictionary<string, string>();
+                    Dictionary<string, string> error = new Dictionary<string, string>();
 
-                    bRetVal = jsonRequest.DeserializeUnexpectedEvent(tmpResponse, ref unexEvt, ref format);
+                    bRetVal = jsonRequest.DeserializeUnexpectedEvent(tmpResponse, ref unexEvt, ref error);
                 }
             }
 
@@ -100,11 +100,11 @@ namespace PrinterManager.Service
 
                 if (jsonRequest.Send(m_pipeName, ref tmpResponse))
                 {
-                    Dictionary<string, string> format = new Dictionary<string, string>();
+                    Dictionary<string, string> error = new Dictionary<string, string>();
 
-                    // The result depends only on how the response parses; the format map is
+                    // The result depends only on how the response parses; the error map is
                     // dropped.
-                    bRetVal = jsonRequest.DeserializeUnexpectedEventAction(tmpResponse, ref format);
+                    bRetVal = jsonRequest.DeserializeUnexpectedEventAction(tmpResponse, ref error);
                 }
             }
 

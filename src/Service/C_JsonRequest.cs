@@ -291,16 +291,16 @@ namespace PrinterManager.Service
         /// <summary>
         /// Cette méthode permet d'envoyer la requête créée à l'imprimante.
         /// </summary>
-        /// <param name="ipAddr">Le nom de la machine, toujours "." (machine locale)</param>
-        /// <param name="comPort">Le nom du tube partagé</param>
+        /// <param name="serverName">Le nom de la machine, toujours "." (machine locale)</param>
+        /// <param name="pipeName">Le nom du tube partagé</param>
         /// <param name="request">La requête au format JSON.</param>
         /// <param name="reply">La réponse en retour de la requête. La réponse devrait commencer par { et terminer par }</param>
         /// <returns>Vrai si la requête a pu être envoyée. Faux Sinon.</returns>
-        private bool SendPipeRequest(string ipAddr, string comPort, string request, ref string reply)
+        private bool SendPipeRequest(string serverName, string pipeName, string request, ref string reply)
         {
             bool exchangeOK = false;
             NamedPipeClientStream pipeClient;
-            pipeClient = new NamedPipeClientStream(ipAddr, comPort, PipeDirection.InOut);
+            pipeClient = new NamedPipeClientStream(serverName, pipeName, PipeDirection.InOut);
             reply = string.Empty;
             try
             {
