@@ -87,8 +87,8 @@ namespace PrinterManager.Metier
             mnNivCritic = nNiveau;
             mnIdMessChgmt = nIdMessChgmt;
 
-            C_PrinterStatesThread prinStatesThread = new C_PrinterStatesThread();
-            m_printerStatesThread = new Thread(new ParameterizedThreadStart(prinStatesThread.GetPrinterStates));
+            C_PrinterStatesThread printerStatesThread = new C_PrinterStatesThread();
+            m_printerStatesThread = new Thread(new ParameterizedThreadStart(printerStatesThread.GetPrinterStates));
             // Background threads do not keep the process alive when the application exits.
             m_printerStatesThread.IsBackground = true;
             m_printerStatesThread.Start(msNom);

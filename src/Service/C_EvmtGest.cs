@@ -117,12 +117,12 @@ namespace PrinterManager.Service
                         m_latestUnexEvID = eventID;
                         m_latestUnexEvPrinterName = printerName;
                         // Set notification popup in thread
-                        Thread threadNotited = new Thread(OuvrePopup);
+                        Thread threadPopup = new Thread(OuvrePopup);
                         // Background thread, so an open popup does not keep the process alive at
                         // shutdown.
-                        threadNotited.IsBackground = true;
+                        threadPopup.IsBackground = true;
                         // WPF windows need an STA thread.
-                        threadNotited.SetApartmentState(ApartmentState.STA);
+                        threadPopup.SetApartmentState(ApartmentState.STA);
 
                         PopupInfo popupInfo;
                         List<int> buttonsLst = new List<int>();
@@ -154,7 +154,7 @@ namespace PrinterManager.Service
                             popupInfo.unexEventHelpID = C_RessourceGest.mlstUnexEvNotifParams[eventID]["EventHelpID"];
                         }
 
-                        threadNotited.Start(popupInfo);
+                        threadPopup.Start(popupInfo);
                     }
                 }
                 else
@@ -205,7 +205,7 @@ namespace PrinterManager.Service
                         nIdx = nIdx + 1;
                     }
 
-                    C_AppliExterne[] ObjsServices = new C_AppliExterne[((PopupInfo)popupInfo).listOfAppID.Count()];
+                    C_AppliExterne[] tabAppli = new C_AppliExterne[((PopupInfo)popupInfo).listOfAppID.Count()];
                     nIdx = 0;
                     foreach (int appId in ((PopupInfo)popupInfo).listOfAppID)
                     {
@@ -213,7 +213,7 @@ namespace PrinterManager.Service
                         // JSON; other IDs are looked up as helper applications.
                         if (appId < 1 || appId > 3)
                         {
-                            ObjsServices[nIdx] = new C_AppliExterne(appId, C_RessourceGest.DonneAppliPrId(appId, "", ((PopupInfo)popupInfo).printerName, cstAVA_DRV_TYPE_ID, mnIdDrvTypeDef, ((PopupInfo)popupInfo).unexEventHelpID.ToString(), ((PopupInfo)popupInfo).buttonsList), -1);
+                            tabAppli[nIdx] = new C_AppliExterne(appId, C_RessourceGest.DonneAppliPrId(appId, "", ((PopupInfo)popupInfo).printerName, cstAVA_DRV_TYPE_ID, mnIdDrvTypeDef, ((PopupInfo)popupInfo).unexEventHelpID.ToString(), ((PopupInfo)popupInfo).buttonsList), -1);
                         }
                         else
                         {
@@ -222,7 +222,7 @@ namespace PrinterManager.Service
                             // 16 to CANCEL and any other value to RETRY.
                             string actionName = ((PopupInfo)popupInfo).buttonsList[nIdx] == 13 ? "OK" : (((PopupInfo)popupInfo).buttonsList[nIdx] == 16 ? "CANCEL" : "RETRY");
                             string Parametres = "JSON:" + ((PopupInfo)popupInfo).printerName + "," + ((PopupInfo)popupInfo).unexEventID + "," + actionName;
-                            ObjsServices[nIdx] = new C_AppliExterne(appId, Parametres, -1);
+                            tabAppli[nIdx] = new C_AppliExterne(appId, Parametres, -1);
                         }
                         nIdx = nIdx + 1;
                     }
@@ -234,7 +234,7 @@ namespace PrinterManager.Service
                         nIdx = nIdx + 1;
                     }
 
-                    mobjPopupNotif = new FP_NotifEvmt(((PopupInfo)popupInfo).printerName, strTextEvmt, strMorePrinterInfos, strImgEvmt, strImgEvmtBGd, strImages, ObjsServices, appCloseLst);
+                    mobjPopupNotif = new FP_NotifEvmt(((PopupInfo)popupInfo).printerName, strTextEvmt, strMorePrinterInfos, strImgEvmt, strImgEvmtBGd, strImages, tabAppli, appCloseLst);
                     // ShowDialog blocks this thread until the window closes, and the finally block
                     // then releases the single-popup flag.
                     mobjPopupNotif.ShowDialog();

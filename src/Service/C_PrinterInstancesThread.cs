@@ -29,8 +29,8 @@ namespace PrinterManager.Service
             {
                 int i = 0;
                 int waitInterval = 20;
-                bool threadActive = false;
-                while (!threadActive)
+                bool threadEnded = false;
+                while (!threadEnded)
                 {
                     RequestPrinterInstances (pipeName);
                     for (i = 0; i < waitInterval; ++i)
@@ -40,7 +40,7 @@ namespace PrinterManager.Service
                             // The flag is reset on exit so the loop can be started again after
                             // Stop.
                             m_stopped = false;
-                            threadActive = true;
+                            threadEnded = true;
                             break;
                         }
                         Thread.Sleep (VAL_PRINTERINSTANCES_INTERVAL / waitInterval);

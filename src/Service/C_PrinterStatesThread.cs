@@ -28,12 +28,12 @@ namespace PrinterManager.Service
             {
                 int i = 0;
                 int waitInterval = 5;
-                bool threadActive = false;
+                bool threadEnded = false;
                 
                 // The pipe name is read again on each cycle rather than kept.
                 m_printerName = (string)printerName;
 
-                while (!threadActive)
+                while (!threadEnded)
                 {
                     RequestPrinterStates (C_RessourceGest.GetPipeName());
                     for (i = 0; i < waitInterval; ++i)
@@ -41,7 +41,7 @@ namespace PrinterManager.Service
                         if (m_stopped)
                         {
                             m_stopped = false;
-                            threadActive = true;
+                            threadEnded = true;
                             break;
                         }
                         Thread.Sleep (VAL_PRINTERSTATES_INTERVAL / waitInterval);

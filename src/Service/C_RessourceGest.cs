@@ -290,10 +290,10 @@ namespace PrinterManager.Service
             }
 
             //Formatage du nom du fichier en fonction de la langue
-            string sFichierMess   = FormateChaine(msFormatFicAppli);
+            string sFichierAppli  = FormateChaine(msFormatFicAppli);
             
             //Deserialisation du fichier des fenêtre liée à l'application
-            C_Donnee.Deserialise(sFichierMess, out mlstAppli);
+            C_Donnee.Deserialise(sFichierAppli, out mlstAppli);
         }
 
         /// <summary>
