@@ -307,9 +307,9 @@ namespace PrinterManager.IHM
                 // the template images are still null and MajSourceImage silently does nothing.
                 UBTN_BtnImage objBtnAction = (UBTN_BtnImage)GR_Popup.FindName(string.Format(cstNOM_BTN_ACTION, i + 1));
 
-                objBtnAction.SourceImgNormal = mtabBouton[i, 0];
-                objBtnAction.SourceImgEnfonce = mtabBouton[i, 1];
-                objBtnAction.SourceImgDessus = mtabBouton[i, 2];
+                objBtnAction.SourceImgNormal = mtabBouton[i, (int)UBTN_BtnImage.EtatBtn.Normal];
+                objBtnAction.SourceImgEnfonce = mtabBouton[i, (int)UBTN_BtnImage.EtatBtn.Enfonce];
+                objBtnAction.SourceImgDessus = mtabBouton[i, (int)UBTN_BtnImage.EtatBtn.Dessus];
             }
 
             GereAffich();

@@ -211,16 +211,16 @@ namespace PrinterManager.Service
                     {
                         // IDs 1 to 3 are answer applications that send the chosen action through
                         // JSON; other IDs are looked up as helper applications.
-                        if (appId < 1 || appId > 3)
+                        if (appId < C_RessourceGest.VAL_APPLICATION_BTN1 || appId > C_RessourceGest.VAL_APPLICATION_BTN3)
                         {
                             tabAppli[nIdx] = new C_AppliExterne(appId, C_RessourceGest.DonneAppliPrId(appId, "", ((PopupInfo)popupInfo).printerName, cstAVA_DRV_TYPE_ID, mnIdDrvTypeDef, ((PopupInfo)popupInfo).unexEventHelpID.ToString(), ((PopupInfo)popupInfo).buttonsList), -1);
                         }
                         else
                         {
                             // The application at index i takes its action from button i, so every
-                            // application ID 1 to 3 needs a matching button index. 13 maps to OK,
-                            // 16 to CANCEL and any other value to RETRY.
-                            string actionName = ((PopupInfo)popupInfo).buttonsList[nIdx] == 13 ? "OK" : (((PopupInfo)popupInfo).buttonsList[nIdx] == 16 ? "CANCEL" : "RETRY");
+                            // application ID 1 to 3 needs a matching button index. The OK button maps to
+                            // OK, the Cancel button to CANCEL and any other value to RETRY.
+                            string actionName = ((PopupInfo)popupInfo).buttonsList[nIdx] == C_RessourceGest.VAL_BUTTON_OK ? "OK" : (((PopupInfo)popupInfo).buttonsList[nIdx] == C_RessourceGest.VAL_BUTTON_CANCEL ? "CANCEL" : "RETRY");
                             string Parametres = "JSON:" + ((PopupInfo)popupInfo).printerName + "," + ((PopupInfo)popupInfo).unexEventID + "," + actionName;
                             tabAppli[nIdx] = new C_AppliExterne(appId, Parametres, -1);
                         }

@@ -493,11 +493,11 @@ namespace PrinterManager.Service
             DialogResult dlgChx;
             if (mobjAppli.IsLanguageRightToLeft)
             {
-                dlgChx = MessageBox.Show(C_RessourceGest.DonneMessPrId(mnIdMessQuitter.ToString()), "Printer Manager", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2, MessageBoxOptions.DefaultDesktopOnly | MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
+                dlgChx = MessageBox.Show(C_RessourceGest.DonneMessPrId(mnIdMessQuitter.ToString()), App.cstNOM_APPLI, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2, MessageBoxOptions.DefaultDesktopOnly | MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
             }
             else
             {
-                dlgChx = MessageBox.Show(C_RessourceGest.DonneMessPrId(mnIdMessQuitter.ToString()), "Printer Manager", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2, MessageBoxOptions.DefaultDesktopOnly);
+                dlgChx = MessageBox.Show(C_RessourceGest.DonneMessPrId(mnIdMessQuitter.ToString()), App.cstNOM_APPLI, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2, MessageBoxOptions.DefaultDesktopOnly);
             }
 
             if (dlgChx == DialogResult.Yes)
