@@ -180,7 +180,7 @@ namespace PrinterManager.Metier
             //Réinitialise
             Initialise();
 
-            NotifUnexpectedEvent notifStruct = ByteArrayToNotifUnexpectedEvent(tabContenu); ;
+            NotifUnexpectedEvent notifStruct = ByteArrayToNotifUnexpectedEvent(tabContenu);
             // Unknown action codes give Aucun, and every other field keeps its value from
             // Initialise.
             if (Enum.IsDefined(typeof(TypeAction), notifStruct.actionID))

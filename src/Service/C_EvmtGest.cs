@@ -177,23 +177,22 @@ namespace PrinterManager.Service
         {
             try
             {
-                // Casting again for each field copies the struct each time; the lists inside are
-                // still shared.
-                if (((PopupInfo)popupInfo).popupWindow)
+                PopupInfo stInfoPopup = (PopupInfo)popupInfo;
+                if (stInfoPopup.popupWindow)
                 {
-                    string strImgEvmt = C_RessourceGest.DonneImagePrId(cstAVA_DRV_TYPE_ID, ((PopupInfo)popupInfo).unexEventID, mnIdImgEvmtDef.ToString());
+                    string strImgEvmt = C_RessourceGest.DonneImagePrId(cstAVA_DRV_TYPE_ID, stInfoPopup.unexEventID, mnIdImgEvmtDef.ToString());
                     string strImgEvmtBGd = C_RessourceGest.DonneImageBG();
-                    string strTextEvmt = C_RessourceGest.DonneMessPrId(((PopupInfo)popupInfo).unexEventID, mnIdMessEvmtDef, ((PopupInfo)popupInfo).printerName);
+                    string strTextEvmt = C_RessourceGest.DonneMessPrId(stInfoPopup.unexEventID, mnIdMessEvmtDef, stInfoPopup.printerName);
                     // An empty event ID falls back to the default message ID; both cases add the
                     // "_MSG" suffix.
-                    string unexEventMessage = (((PopupInfo)popupInfo).unexEventID.Length == 0) ? (mnIdMessEvmtDef + "_MSG") : (((PopupInfo)popupInfo).unexEventID + "_MSG");
-                    string strMorePrinterInfos = C_RessourceGest.DonneMessPrId(unexEventMessage, mnIdMessEvmtDef + "_MSG", ((PopupInfo)popupInfo).printerName);
+                    string unexEventMessage = (stInfoPopup.unexEventID.Length == 0) ? (mnIdMessEvmtDef + "_MSG") : (stInfoPopup.unexEventID + "_MSG");
+                    string strMorePrinterInfos = C_RessourceGest.DonneMessPrId(unexEventMessage, mnIdMessEvmtDef + "_MSG", stInfoPopup.printerName);
 
                     int nIdx = 0;
                     int nNumSuivant = 0;
                     // One row per button and one column per image state, taken from the enum.
-                    string[,] strImages = new string[((PopupInfo)popupInfo).buttonsList.Count(), Enum.GetNames(typeof(UBTN_BtnImage.EtatBtn)).Count()];
-                    foreach (int nButton in ((PopupInfo)popupInfo).buttonsList)
+                    string[,] strImages = new string[stInfoPopup.buttonsList.Count(), Enum.GetNames(typeof(UBTN_BtnImage.EtatBtn)).Count()];
+                    foreach (int nButton in stInfoPopup.buttonsList)
                     {
                         strImages[nIdx, (int)UBTN_BtnImage.EtatBtn.Normal] = C_RessourceGest.DonneImagePrId(cstAVA_DRV_TYPE_ID, nButton.ToString(), mnIdImgBtnDef.ToString());
                         // A negative button ID gives -1 for the derived images instead of
@@ -205,36 +204,36 @@ namespace PrinterManager.Service
                         nIdx = nIdx + 1;
                     }
 
-                    C_AppliExterne[] tabAppli = new C_AppliExterne[((PopupInfo)popupInfo).listOfAppID.Count()];
+                    C_AppliExterne[] tabAppli = new C_AppliExterne[stInfoPopup.listOfAppID.Count()];
                     nIdx = 0;
-                    foreach (int appId in ((PopupInfo)popupInfo).listOfAppID)
+                    foreach (int appId in stInfoPopup.listOfAppID)
                     {
                         // IDs 1 to 3 are answer applications that send the chosen action through
                         // JSON; other IDs are looked up as helper applications.
                         if (appId < C_RessourceGest.VAL_APPLICATION_BTN1 || appId > C_RessourceGest.VAL_APPLICATION_BTN3)
                         {
-                            tabAppli[nIdx] = new C_AppliExterne(appId, C_RessourceGest.DonneAppliPrId(appId, "", ((PopupInfo)popupInfo).printerName, cstAVA_DRV_TYPE_ID, mnIdDrvTypeDef, ((PopupInfo)popupInfo).unexEventHelpID.ToString(), ((PopupInfo)popupInfo).buttonsList), -1);
+                            tabAppli[nIdx] = new C_AppliExterne(appId, C_RessourceGest.DonneAppliPrId(appId, "", stInfoPopup.printerName, cstAVA_DRV_TYPE_ID, mnIdDrvTypeDef, stInfoPopup.unexEventHelpID.ToString(), stInfoPopup.buttonsList), -1);
                         }
                         else
                         {
                             // The application at index i takes its action from button i, so every
                             // application ID 1 to 3 needs a matching button index. The OK button maps to
                             // OK, the Cancel button to CANCEL and any other value to RETRY.
-                            string actionName = ((PopupInfo)popupInfo).buttonsList[nIdx] == C_RessourceGest.VAL_BUTTON_OK ? "OK" : (((PopupInfo)popupInfo).buttonsList[nIdx] == C_RessourceGest.VAL_BUTTON_CANCEL ? "CANCEL" : "RETRY");
-                            string Parametres = "JSON:" + ((PopupInfo)popupInfo).printerName + "," + ((PopupInfo)popupInfo).unexEventID + "," + actionName;
+                            string actionName = stInfoPopup.buttonsList[nIdx] == C_RessourceGest.VAL_BUTTON_OK ? "OK" : (stInfoPopup.buttonsList[nIdx] == C_RessourceGest.VAL_BUTTON_CANCEL ? "CANCEL" : "RETRY");
+                            string Parametres = "JSON:" + stInfoPopup.printerName + "," + stInfoPopup.unexEventID + "," + actionName;
                             tabAppli[nIdx] = new C_AppliExterne(appId, Parametres, -1);
                         }
                         nIdx = nIdx + 1;
                     }
-                    int[] appCloseLst = new int[((PopupInfo)popupInfo).appCloseLst.Count()];
+                    int[] appCloseLst = new int[stInfoPopup.appCloseLst.Count()];
                     nIdx = 0;
-                    foreach (int nClose in ((PopupInfo)popupInfo).appCloseLst)
+                    foreach (int nClose in stInfoPopup.appCloseLst)
                     {
                         appCloseLst[nIdx] = nClose;
                         nIdx = nIdx + 1;
                     }
 
-                    mobjPopupNotif = new FP_NotifEvmt(((PopupInfo)popupInfo).printerName, strTextEvmt, strMorePrinterInfos, strImgEvmt, strImgEvmtBGd, strImages, tabAppli, appCloseLst);
+                    mobjPopupNotif = new FP_NotifEvmt(stInfoPopup.printerName, strTextEvmt, strMorePrinterInfos, strImgEvmt, strImgEvmtBGd, strImages, tabAppli, appCloseLst);
                     // ShowDialog blocks this thread until the window closes, and the finally block
                     // then releases the single-popup flag.
                     mobjPopupNotif.ShowDialog();

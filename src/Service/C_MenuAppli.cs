@@ -136,7 +136,7 @@ namespace PrinterManager.Service
         /// </summary>
         public static void MajIconeText()
         {
-            string strBullet = C_RessourceGest.DonneMessPrId(nIdMessCourant.ToString(), mnIdMessStatutDef, sNomImprCourant);
+            string strBullet = C_RessourceGest.DonneMessPrId(nIdMessCourant, mnIdMessStatutDef, sNomImprCourant);
             // In right-to-left languages the printer name goes after the message, otherwise before
             // it, with the colon on the side that reads first.
             if (mobjAppli.IsLanguageRightToLeft)
@@ -197,7 +197,7 @@ namespace PrinterManager.Service
             mobjIcone.Icon = new Icon(strNomFichIco);
 
             // Affecte le nouveau message
-            string strBullet = C_RessourceGest.DonneMessPrId(nIdMess.ToString(), mnIdMessStatutDef, sNomImpr);
+            string strBullet = C_RessourceGest.DonneMessPrId(nIdMess, mnIdMessStatutDef, sNomImpr);
             if (mobjAppli.IsLanguageRightToLeft)
             {
                 if (sNomImpr != "")

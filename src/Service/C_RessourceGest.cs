@@ -708,12 +708,10 @@ namespace PrinterManager.Service
                     // with exactly one newline.
                     for ( int nIndex = 0; nIndex < tabDecoup.Count() - 1; nIndex++)
                     {
-                        string sBuffer = tabDecoup[nIndex];
-                        sChaine += sBuffer + Environment.NewLine;
+                        sChaine += tabDecoup[nIndex] + Environment.NewLine;
                     }
 
-                    string sBuffer2 = tabDecoup[tabDecoup.Count() - 1];
-                    sChaine += sBuffer2;
+                    sChaine += tabDecoup[tabDecoup.Count() - 1];
                 }
 
                 // The newline step runs before the substitutions, so a %NEW_LINE% that appears

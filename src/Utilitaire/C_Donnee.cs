@@ -81,11 +81,9 @@ namespace PrinterManager.Utilitaire
 
             foreach (C_Donnee objDonnee in lstDonneeXML)
             {
-                string sId = objDonnee.Id;
-                string sValeur = objDonnee.Valeur;
                 // Add throws on a duplicate Id, so a file edited by hand to repeat an Id fails to
                 // load.
-                lstDonnee.Add(sId, sValeur);
+                lstDonnee.Add(objDonnee.Id, objDonnee.Valeur);
             }
         }
     }
