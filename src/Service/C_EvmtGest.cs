@@ -217,8 +217,8 @@ namespace PrinterManager.Service
                         else
                         {
                             // The application at index i takes its action from button i, so every
-                            // application ID 1 to 3 needs a matching button index. The OK button maps to
-                            // OK, the Cancel button to CANCEL and any other value to RETRY.
+                            // application ID 1 to 3 needs a matching button index. 13 maps to OK,
+                            // 16 to CANCEL and any other value to RETRY.
                             string actionName = stInfoPopup.buttonsList[nIdx] == C_RessourceGest.VAL_BUTTON_OK ? "OK" : (stInfoPopup.buttonsList[nIdx] == C_RessourceGest.VAL_BUTTON_CANCEL ? "CANCEL" : "RETRY");
                             string Parametres = "JSON:" + stInfoPopup.printerName + "," + stInfoPopup.unexEventID + "," + actionName;
                             tabAppli[nIdx] = new C_AppliExterne(appId, Parametres, -1);
